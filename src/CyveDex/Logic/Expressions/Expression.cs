@@ -10,7 +10,6 @@ using Microsoft.Win32;
 
 using CyveDex.Channels;
 using CyveDex.Values;
-using CyveDex.Stores;
 using CyveDex.Services;
 
 using Double = CyveDex.Values.Double;
@@ -2084,6 +2083,39 @@ namespace CyveDex.Logic.Expressions
 			AddNode(node);
 		}
 
+		// The node becomes the current node's next operand, and then the current node itself, so
+		// that its own operands follow. NoOfNodes counts the operands actually given.
+		private void AddNode(Node node)
+		{
+			currentNode.NodeList[currentNode.NoOfNodes++] = node;
+			node.Parent = currentNode;
+			node.ObjectSearch += new ObjectSearchEventHandler(OnObjectSearch);
+			currentNode = node;
+		}
+
+		// The binary operator climbs as a unary one does, then takes the current node's place in
+		// its parent with the current node as its first operand. It becomes the current node, so
+		// the next operand is its second.
+		private void AddBinaryOperator(BinaryOperator node)
+		{
+			while(currentNode.Parent!=null && (node.Precedence<=currentNode.Parent.Precedence && currentNode.Parent.NoOfBrackets==0))
+				currentNode = currentNode.Parent;
+			Node parent = currentNode.Parent;
+			parent.NodeList[Array.IndexOf(parent.NodeList, currentNode)] = node;
+			node.Parent = parent;
+			node.NodeList[node.NoOfNodes++] = currentNode;
+			currentNode.Parent = node;
+			currentNode = node;
+		}
+
+		/// <summary>
+		/// Holds the function table that Parse builds once and every expression shares.
+		/// </summary>
+		private class SharedTableHolder
+		{
+			public static Hashtable Table;
+		}
+
 		/// <summary>
 		/// A parse error replaces the whole expression with a single string constant holding the
 		/// message. The channel then shows the error text as its value instead of throwing.
@@ -2262,7 +2294,8 @@ namespace CyveDex.Logic.Expressions
           // use react hashtable for function recognition - for speed
       if(SharedTableHolder.Table == null)
 			{
-        Hashtable tbl = new Hashtable(48, 0.5f);
+        // Names match in any case, as the summary writes them: abs(x), max(a,b,..), not.
+        Hashtable tbl = new Hashtable(48, 0.5f, StringComparer.OrdinalIgnoreCase);
 				// "Not" is a word-form unary operator, so it goes through AddUnaryOperator like
 				// "!" and not through AddNode like the functions.
 				tbl.Add("Not", 0);
@@ -2284,9 +2317,7 @@ namespace CyveDex.Logic.Expressions
 				tbl.Add("Atan", 16);
 				tbl.Add("Filter", 17);
 				tbl.Add("True", 18);
-				tbl.Add("true", 19);
 				tbl.Add("False", 20);
-				tbl.Add("false", 21);
 				tbl.Add("RollingMean", 22);
 				tbl.Add("RollingSD", 23);
 				SharedTableHolder.Table = tbl;
@@ -2574,15 +2605,15 @@ namespace CyveDex.Logic.Expressions
 					  // Xor). Anything else ends parsing with an error naming the token.
 					  default:
 							string name = get_name(text, ref index);
-						  switch(name)
+						  switch(name.ToLowerInvariant())
 							{
-								case "And":
+								case "and":
 									AddBinaryOperator(new AndOperator());
 									continue;
-								case "Or":
+								case "or":
 									AddBinaryOperator(new OrOperator());
 									continue;
-								case "Xor":
+								case "xor":
 									AddBinaryOperator(new XorOperator());
 									continue;
 								case "<>":

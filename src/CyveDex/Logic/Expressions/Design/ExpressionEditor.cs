@@ -16,7 +16,7 @@ namespace CyveDex.Logic.Expressions.Design
 		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
 			string expr = value as string;
-			string ret = expr;
+			object ret = value;
 			
 			// Non-string values or a missing provider come back unchanged.
 			if(expr != null && provider != null) 
