@@ -1775,6 +1775,43 @@ namespace CyveDex.Logic.Expressions
 					Value = new Double(totalValue + contribution);
 				}
 			}
+
+			/// <summary>
+			/// Takes the range from the second operand. When the input changes, the running item
+			/// is closed and queued with its share of the range, and a new one starts. While
+			/// nothing is queued the output is the input itself.
+			/// </summary>
+			protected override void Calculate()
+			{
+				lock(this)
+				{
+					double seconds = Values[1].ToDouble();
+					if(double.IsNaN(seconds))
+					{
+						Value = CyveDex.Values.Values.TypeMismatch;
+						return;
+					}
+					range = TimeSpan.FromSeconds(seconds);
+					double input = Values[0].ToDouble();
+					if(newItem==null || newItem.value!=input)
+					{
+						DateTime now = DateTime.Now;
+						if(newItem!=null)
+						{
+							newItem.fraction = now.Subtract(newItem.time).TotalMilliseconds/range.TotalMilliseconds;
+							newItem.value *= newItem.fraction;
+							newItem.time = now;
+							totalValue += newItem.value;
+							queue.Enqueue(newItem);
+						}
+						newItem = new QueueItem();
+						newItem.value = input;
+						newItem.time = now;
+					}
+					if(queue.Count==0)
+						Value = Values[0];
+				}
+			}
 			public override void Connect()
 			{
         base.Connect();
@@ -1838,6 +1875,13 @@ namespace CyveDex.Logic.Expressions
 				// same lock that Connect uses.
 				lock(this)
 				{
+					double seconds = Values[1].ToDouble();
+					if(double.IsNaN(seconds))
+					{
+						Value = CyveDex.Values.Values.TypeMismatch;
+						return;
+					}
+					range = TimeSpan.FromSeconds(seconds);
 					QueueItem newItem = new QueueItem();
 					newItem.value = Values[0].ToDouble();
 					newItem.time = DateTime.Now;
