@@ -78,6 +78,25 @@ namespace CyveDex.Tests
 			Assert.StartsWith(error, Connect(text).ToString());
 		}
 
+		[Theory]
+		[InlineData("1 <= 2", "True")]
+		[InlineData("2 <= 2", "True")]
+		[InlineData("3 <= 2", "False")]
+		[InlineData("1 <> 2", "True")]
+		[InlineData("2 <> 2", "False")]
+		[InlineData("2 >= 1", "True")]
+		[InlineData("1 >= 2", "False")]
+		[InlineData("1 == 1", "True")]
+		[InlineData("1 <= \"a\"", "Type Mismatch")]
+		[InlineData("1 < 2", "True")]
+		[InlineData("2 > 1", "True")]
+		[InlineData("1 = 1", "True")]
+		[InlineData("\"a\" < \"b\"", "True")]
+		public void Compares(string text, string shown)
+		{
+			Assert.Equal(shown, Connect(text).ToString());
+		}
+
 		private int textChanges;
 
 		private void CountTextChanges(object sender, PropertyChangedEventArgs e)

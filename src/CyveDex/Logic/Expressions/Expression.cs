@@ -2621,16 +2621,34 @@ namespace CyveDex.Logic.Expressions
 						// must do >=, <= before < >
 						case '<' :
 							index++;
-							AddBinaryOperator(new LessThanOperator());
+							if(index<end && text[index]=='=')
+							{
+								index++;
+								AddBinaryOperator(new LessThanOrEqualToOperator());
+							}
+							else if(index<end && text[index]=='>')
+							{
+								index++;
+								AddBinaryOperator(new NotEqualToOperator());
+							}
+							else
+								AddBinaryOperator(new LessThanOperator());
 							continue;
 						case'>' :
 							index++;
-							AddBinaryOperator(new MoreThanOperator());
+							if(index<end && text[index]=='=')
+							{
+								index++;
+								AddBinaryOperator(new MoreThanOrEqualToOperator());
+							}
+							else
+								AddBinaryOperator(new MoreThanOperator());
 							continue;
-						// A single = is the equality test. The word forms <>, <= and >= are
-						// handled below by name.
+						// A single or a double = is the equality test.
 						case '=' :
 							index++;
+							if(index<end && text[index]=='=')
+								index++;
 							AddBinaryOperator(new EqualToOperator());
 							continue;
 						case '≤' :
