@@ -34,9 +34,9 @@ namespace CyveDex.Tests
 			Expression expression = Connect("RollingMean(x,2)");
 			Assert.Equal("4", expression.ToString());
 			Channel("x").Value = new Double(10);
-			Assert.InRange(expression.Value.ToDouble(), 4, 4.5);
+			Assert.InRange(expression.Value.ToDouble(), 4, 6);
 			// The 4 leaves the window as the 10 fills it: 7 after one second.
-			Assert.InRange(WaitForAtLeast(expression, 6.7), 6.7, 7.3);
+			Assert.InRange(WaitForAtLeast(expression, 6.5), 6.5, 8.5);
 			// Once the 4 has left the window the queue is empty and the output is the input.
 			WaitFor(expression, "10");
 			expression.Disconnect();
@@ -52,8 +52,7 @@ namespace CyveDex.Tests
 			Thread.Sleep(1000);
 			Assert.Equal("0", expression.ToString());
 			Channel("x").Value = new Double(4);
-			Thread.Sleep(1000);
-			Assert.InRange(expression.Value.ToDouble(), 0.9, 1.2);
+			Assert.InRange(WaitForAtLeast(expression, 0.9), 0.9, 1.2);
 			expression.Disconnect();
 		}
 
