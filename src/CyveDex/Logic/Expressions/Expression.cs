@@ -806,6 +806,22 @@ namespace CyveDex.Logic.Expressions
 				// value.
 				Precedence = 255;
 			}
+
+			/// <summary>
+			/// Read the second operand as a range in seconds, for the rolling functions. A range
+			/// that is not a number publishes TypeMismatch and gives false.
+			/// </summary>
+			protected bool ReadRange(ref TimeSpan range)
+			{
+				double seconds = Values[1].ToDouble();
+				if(double.IsNaN(seconds))
+				{
+					Value = CyveDex.Values.Values.TypeMismatch;
+					return false;
+				}
+				range = TimeSpan.FromSeconds(seconds);
+				return true;
+			}
 		}
 
 		/// <summary>
@@ -1785,13 +1801,8 @@ namespace CyveDex.Logic.Expressions
 			{
 				lock(this)
 				{
-					double seconds = Values[1].ToDouble();
-					if(double.IsNaN(seconds))
-					{
-						Value = CyveDex.Values.Values.TypeMismatch;
+					if(!ReadRange(ref range))
 						return;
-					}
-					range = TimeSpan.FromSeconds(seconds);
 					double input = Values[0].ToDouble();
 					if(newItem==null || newItem.value!=input)
 					{
@@ -1875,13 +1886,8 @@ namespace CyveDex.Logic.Expressions
 				// same lock that Connect uses.
 				lock(this)
 				{
-					double seconds = Values[1].ToDouble();
-					if(double.IsNaN(seconds))
-					{
-						Value = CyveDex.Values.Values.TypeMismatch;
+					if(!ReadRange(ref range))
 						return;
-					}
-					range = TimeSpan.FromSeconds(seconds);
 					QueueItem newItem = new QueueItem();
 					newItem.value = Values[0].ToDouble();
 					newItem.time = DateTime.Now;
