@@ -1,7 +1,9 @@
 using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 
+using CyveDex.Channels;
 using CyveDex.Logic.Expressions;
 using CyveDex.Values;
 using Xunit;
@@ -49,6 +51,7 @@ namespace CyveDex.Tests
 		[InlineData("choose(5,1,2)", "Over Range")]
 		[InlineData("choose(0,1,2)", "Under Range")]
 		[InlineData("abs(\"x\")", "Type Mismatch")]
+		[InlineData("-abs(-1)", "-1")]
 		public void CallsFunctions(string text, string shown)
 		{
 			Assert.Equal(shown, Connect(text).ToString());
@@ -62,6 +65,9 @@ namespace CyveDex.Tests
 			Assert.Equal("30", expression.ToString());
 			Channel("speed").Value = new Double(4);
 			Assert.Equal("40", expression.ToString());
+			// Disconnected, the expression's tree no longer listens to the channel.
+			expression.Disconnect();
+			Assert.Null(typeof(InfoChannel).GetField("ValueChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Channel("speed")));
 			Assert.Equal(CyveDex.Values.Values.NotConnected, Connect("nosuch").Value);
 		}
 
@@ -73,6 +79,7 @@ namespace CyveDex.Tests
 		[InlineData("max(1,2,3,4,5,6,7,8,9,10,11)", "Too many parameters")]
 		[InlineData("abs(1,2)", "Too many parameters")]
 		[InlineData("1 2", "Unrecognised Operator")]
+		[InlineData("2x", "Unrecognised Number")]
 		public void ShowsParseErrors(string text, string error)
 		{
 			Assert.StartsWith(error, Connect(text).ToString());
@@ -116,6 +123,7 @@ namespace CyveDex.Tests
 			Assert.Equal("2", expression.ToString());
 			expression.Connect();
 			Assert.Equal("4", expression.ToString());
+			expression.Disconnect();
 			expression.Disconnect();
 			Assert.Equal(CyveDex.Values.Values.NotConnected, expression.Value);
 		}

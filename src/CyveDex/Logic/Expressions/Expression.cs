@@ -6,6 +6,7 @@ using System.Drawing.Design;
 using System.ComponentModel;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
 using Microsoft.Win32;
 
 using CyveDex.Channels;
@@ -655,6 +656,11 @@ namespace CyveDex.Logic.Expressions
 			public string VariableName;
 
 			/// <summary>
+			/// The channel found on Connect, to be unsubscribed from on Disconnect.
+			/// </summary>
+			private IChannel channel;
+
+			/// <summary>
 			/// Call base class constructor with the correct number of subnodes
 			/// </summary>
 			
@@ -679,10 +685,22 @@ namespace CyveDex.Logic.Expressions
 						// the channel was found. Set the value and subscrin=be to events.
 							OnValueChanged(ch.Value);
 							ch.ValueChanged +=new CyveDex.Channels.ValueChangedEventHandler(Variable_OnValueChanged);
+							channel = ch;
             return;
 					}
         }
       }
+
+			/// <summary>
+			/// Unsubscribe from the channel, so that a thrown away tree no longer follows it.
+			/// </summary>
+
+			public override void Disconnect()
+			{
+				if(channel!=null)
+					channel.ValueChanged -=new CyveDex.Channels.ValueChangedEventHandler(Variable_OnValueChanged);
+				base.Disconnect();
+			}
 
 			/// <summary>
 			/// The subscribed's value has changed. Notify my subscriber, i.e. my parent node.
@@ -1807,7 +1825,9 @@ namespace CyveDex.Logic.Expressions
 					if(newItem==null || newItem.value!=input)
 					{
 						DateTime now = DateTime.Now;
-						if(newItem!=null)
+						// An input that lasted no time has no share to queue, and its fraction
+						// of 0 would be divided by in update_proc; the new input replaces it.
+						if(newItem!=null && now>newItem.time)
 						{
 							newItem.fraction = now.Subtract(newItem.time).TotalMilliseconds/range.TotalMilliseconds;
 							newItem.value *= newItem.fraction;
@@ -2125,10 +2145,10 @@ namespace CyveDex.Logic.Expressions
 		// parent from now on.
 		private void AddUnaryOperator(UnaryOperator node)
 		{
-			// This climbs while the new operator binds no tighter than the parent and the parent
-			// has no open bracket. An open bracket stops the climb, so an operator never escapes
-			// its parentheses.
-			while(currentNode.Parent!=null && (node.Precedence<=currentNode.Parent.Precedence && currentNode.Parent.NoOfBrackets==0))
+			// This climbs while the new operator binds no tighter than the parent and neither the
+			// current node nor the parent has an open bracket. An open bracket stops the climb, so
+			// an operator never escapes its parentheses.
+			while(currentNode.Parent!=null && currentNode.NoOfBrackets==0 && (node.Precedence<=currentNode.Parent.Precedence && currentNode.Parent.NoOfBrackets==0))
 				currentNode = currentNode.Parent;
 			AddNode(node);
 		}
@@ -2237,8 +2257,10 @@ namespace CyveDex.Logic.Expressions
 			lock(this)
 			{
         if(rootNode!=null)
+				{
 					rootNode.ValueChanged -= valueChangedEventHandler;
-        rootNode.Disconnect();
+					rootNode.Disconnect();
+				}
         rootNode = null;
 				// Subscribers see NotConnected before the base channel disconnects.
 				expr_OnValueChanged(0,CyveDex.Values.Values.NotConnected);
@@ -2460,13 +2482,19 @@ namespace CyveDex.Logic.Expressions
 						default:
 							// A number starts with a digit and then takes letters, digits and
 							// dots. The whole run is handed to Double, so a form such as 1e5 stays
-							// one token.
+							// one token; a run that is no number, such as 2x, is an error.
 							if(Char.IsDigit(text,index))
 							{
 								int start = index;
 								int length = text.Length;
 								while(index<length && (Char.IsLetterOrDigit(text,index) || text[index]=='.'))
 									index++;
+								double number;
+								if(!double.TryParse(text.Substring(start,index-start), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+								{
+									SetError("Unrecognised Number:" + text.Substring(start,index-start));
+									return;
+								}
 								AddNode(new NumericConstant(text.Substring(start,index-start)));
 							}
 							else
@@ -2700,9 +2728,11 @@ namespace CyveDex.Logic.Expressions
 				}
 			} while(index<end);
 
-			// Opening brackets that were never closed leave a count on the root, which is reported
-			// once the whole text has been read.
-			if(rootNode.NoOfBrackets>0)
+			// Opening brackets that were never closed leave a count on the node that owns them, the
+			// current node or one of its parents, which is reported once the whole text has been read.
+			while(currentNode.Parent!=null && currentNode.NoOfBrackets==0)
+				currentNode = currentNode.Parent;
+			if(currentNode.NoOfBrackets>0)
 			{
 				SetError("Missing closing bracket");
 				return;

@@ -31,6 +31,7 @@ namespace CyveDex.Logic.Expressions.Design
 					// only after editing ends.
 					edSvc.DropDownControl(edControl);
 					ret = edControl.Expression;
+					edControl.Dispose();
 				} 
 			}
 			return ret;
