@@ -2489,13 +2489,14 @@ namespace CyveDex.Logic.Expressions
 								int length = text.Length;
 								while(index<length && (Char.IsLetterOrDigit(text,index) || text[index]=='.'))
 									index++;
+								string token = text.Substring(start,index-start);
 								double number;
-								if(!double.TryParse(text.Substring(start,index-start), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+								if(!double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
 								{
-									SetError("Unrecognised Number:" + text.Substring(start,index-start));
+									SetError("Unrecognised Number:" + token);
 									return;
 								}
-								AddNode(new NumericConstant(text.Substring(start,index-start)));
+								AddNode(new NumericConstant(token));
 							}
 							else
 							{
