@@ -1514,8 +1514,8 @@ namespace CyveDex.Logic.Expressions
 				// against a string gives TypeMismatch instead of a result.
 				if(Values[0].GetType().Equals(Values[1].GetType()))
 				{
-					IComparable left = (IComparable)Values[0];
-					IComparable right = (IComparable)Values[1];
+					IComparable left = Values[0];
+					IComparable right = Values[1];
 					int i = left.CompareTo(right);
 					Value = new Boolean(i<0);
 					return;
@@ -1545,8 +1545,8 @@ namespace CyveDex.Logic.Expressions
 			{
 				if(Values[0].GetType().Equals(Values[1].GetType()))
 				{
-					IComparable left = (IComparable)Values[0];
-					IComparable right = (IComparable)Values[1];
+					IComparable left = Values[0];
+					IComparable right = Values[1];
 					int i = left.CompareTo(right);
 					Value = new Boolean(i>0);
 					return;
@@ -1577,8 +1577,8 @@ namespace CyveDex.Logic.Expressions
 			{
 				if(Values[0].GetType().Equals(Values[1].GetType()))
 				{
-					IComparable left = (IComparable)Values[0];
-					IComparable right = (IComparable)Values[1];
+					IComparable left = Values[0];
+					IComparable right = Values[1];
 					int i = left.CompareTo(right);
 					Value = new Boolean(i==0);
 					return;
@@ -1609,8 +1609,8 @@ namespace CyveDex.Logic.Expressions
 			{
 				if(Values[0].GetType().Equals(Values[1].GetType()))
 				{
-					IComparable left = (IComparable)Values[0];
-					IComparable right = (IComparable)Values[1];
+					IComparable left = Values[0];
+					IComparable right = Values[1];
 					int i = left.CompareTo(right);
 					Value = new Boolean(i<=0);
 					return;
@@ -1641,8 +1641,8 @@ namespace CyveDex.Logic.Expressions
 			{
 				if(Values[0].GetType().Equals(Values[1].GetType()))
 				{
-					IComparable left = (IComparable)Values[0];
-					IComparable right = (IComparable)Values[1];
+					IComparable left = Values[0];
+					IComparable right = Values[1];
 					int i = left.CompareTo(right);
 					Value = new Boolean(i>=0);
 					return;
@@ -1673,8 +1673,8 @@ namespace CyveDex.Logic.Expressions
 			{
 				if(Values[0].GetType().Equals(Values[1].GetType()))
 				{
-					IComparable left = (IComparable)Values[0];
-					IComparable right = (IComparable)Values[1];
+					IComparable left = Values[0];
+					IComparable right = Values[1];
 					int i = left.CompareTo(right);
 					Value = new Boolean(i!=0);
 					return;
