@@ -424,7 +424,7 @@ namespace CyveDex.Logic.Expressions
 			{
         // Negation is multiplication by -1, so it follows whatever Multiply does for non-numeric
         // values.
-        Value = Values[0].Multiply(new CyveDex.Values.Double(-1));
+        Value = Values[0].Multiply(new Double(-1));
 			}
 		}
 
@@ -2282,13 +2282,13 @@ namespace CyveDex.Logic.Expressions
 	
 		// Event handler for value changed for the root node. This will be passed onto all classes that are
 		// subscribed to this channel's value changed event.
-		private CyveDex.Logic.Expressions.Expression.Node.ValueChangedEventHandler valueChangedEventHandler;
+		private Node.ValueChangedEventHandler valueChangedEventHandler;
 		
 		// A returned reference to the top node in the expression tree.
-		private CyveDex.Logic.Expressions.Expression.Node rootNode;
+		private Node rootNode;
 
 		// The node in the tree which is currently being edited.
-		private CyveDex.Logic.Expressions.Expression.Node currentNode;
+		private Node currentNode;
 
 		// Object creation
 		private void Initialise()
