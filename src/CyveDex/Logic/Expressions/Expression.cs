@@ -2363,7 +2363,7 @@ namespace CyveDex.Logic.Expressions
 		
 		private void Parse(string text)
 		{
-          // use react hashtable for function recognition - for speed
+          // use a hashtable for function recognition - for speed
       if(SharedTableHolder.Table == null)
 			{
         // Names match in any case, as the summary writes them: abs(x), max(a,b,..), not.
