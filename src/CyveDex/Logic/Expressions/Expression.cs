@@ -708,7 +708,7 @@ namespace CyveDex.Logic.Expressions
 			/// <param name="sender">The channel of the changed value</param>
 			/// <param name="newVal">The new Value of the variable</param>
 
-			private void Variable_OnValueChanged(CyveDex.Channels.IChannel sender, Value newVal)
+			private void Variable_OnValueChanged(IChannel sender, Value newVal)
 			{
 				OnValueChanged(newVal);
 			}
